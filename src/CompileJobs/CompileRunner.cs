@@ -1,0 +1,211 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using CCY4UL5UV5JvTcheJ2;
+using ChangeHandling;
+using CompileContexts;
+using CompileSelections;
+using ConnectionMetadata;
+using DbObjects;
+using Devart.Shell;
+using ObjectLoading;
+using OperationStates;
+using QsySHtBxGck4pqEscc;
+using ScriptCompiling;
+using ScriptGeneration;
+using tXXT5UFCeG1fIeIFZL;
+
+namespace CompileJobs
+{
+	/// <summary>
+	/// Runs each job against one shared context, so the selection, provider, observer and error
+	/// provider set here are seen by every job this runner starts.
+	/// </summary>
+	internal class CompileRunner
+	{
+		private CompileContext context;
+		#region Initialization
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public CompileRunner(IConnectionInfo provider)
+		{
+			CompileContext newContext = new CompileContext();
+			newContext.Selection = new CompileSelection();
+			newContext.Provider = provider;
+			context = newContext;
+		}
+
+		#endregion
+
+		#region Public properties
+
+		public CompileSelection Selection
+		{
+			get
+			{
+				return context.Selection;
+			}
+		}
+
+		public IConnectionInfo Provider
+		{
+			get
+			{
+				return context.Provider;
+			}
+		}
+
+		public IChangeApplier Observer
+		{
+			get
+			{
+				return context.Observer;
+			}
+			set
+			{
+				context.Observer = value;
+			}
+		}
+
+		public IErrorProvider ErrorProvider
+		{
+			get
+			{
+				return context.ErrorProvider;
+			}
+			set
+			{
+				context.ErrorProvider = value;
+			}
+		}
+
+		#endregion
+
+		#region Job execution requests
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Run(CancellationToken cancellationToken)
+		{
+			// Each job reports through a log created fresh for that call, so state never carries
+			// over from an earlier job.
+			CompileTask log = new CompileTask();
+			log.FgiSvOkcy(JobKind.Load);
+			// Started is always reported before the job runs, so an observer sees it even when the
+			// job throws at once.
+			SetInProgressState(log);
+			try
+			{
+				ObjectListLoader task = 
+					new ObjectListLoader(context);
+				task.l2vjZgnGn(cancellationToken);
+			}
+			catch (System.Exception exception)
+			{
+				// Failed is reported and the exception is rethrown unchanged; Completed is then
+				// never reported for this call.
+				SetFailedState(log, exception);
+				throw;
+			}
+			// Reached only when the job returned without throwing, so Completed and Failed never
+			// both go out for one call.
+			SetCompletedState(log);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void CompileObjects(IList<DbObjectInfo> list, CancellationToken cancellationToken)
+		{
+			CompileTask log = new CompileTask();
+			log.FgiSvOkcy(JobKind.Compile);
+			SetInProgressState(log);
+			try
+			{
+				ScriptCompileOperation task = 
+					new ScriptCompileOperation(context, list);
+				task.l2vjZgnGn(cancellationToken);
+			}
+			catch (System.Exception exception)
+			{
+				SetFailedState(log, exception);
+				throw;
+			}
+			SetCompletedState(log);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public string BuildScript(IList<DbObjectInfo> list, CancellationToken cancellationToken)
+		{
+			CompileTask log = new CompileTask();
+			log.FgiSvOkcy(JobKind.GenerateScript);
+			// Stays empty unless the job finishes, because any exception is rethrown before the
+			// return.
+			string result = string.Empty;
+			SetInProgressState(log);
+			try
+			{
+				ScriptGenerationOperation task = 
+					new ScriptGenerationOperation(context, list);
+				task.l2vjZgnGn(cancellationToken);
+				result = task.GetScript();
+			}
+			catch (System.Exception exception)
+			{
+				SetFailedState(log, exception);
+				throw;
+			}
+			SetCompletedState(log);
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void CompileByName(string name, CancellationToken cancellationToken)
+		{
+			CompileTask log = new CompileTask();
+			log.FgiSvOkcy(JobKind.CompileByName);
+			SetInProgressState(log);
+			try
+			{
+				WAUD60JQCn1gnCIUTk task =
+					new WAUD60JQCn1gnCIUTk(context, name);
+				task.l2vjZgnGn(cancellationToken);
+			}
+			catch (System.Exception exception)
+			{
+				SetFailedState(log, exception);
+				throw;
+			}
+			SetCompletedState(log);
+		}
+
+		#endregion
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetInProgressState(CompileTask log)
+		{
+			log.QOce2eUbX(OperationState.Started);
+			NotifyLogUpdate(log);
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetFailedState(CompileTask log, System.Exception exception)
+		{
+			log.QOce2eUbX(OperationState.Failed);
+			log.QsyDSHtxG(exception);
+			NotifyLogUpdate(log);
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetCompletedState(CompileTask log)
+		{
+			log.QOce2eUbX(OperationState.Completed);
+			NotifyLogUpdate(log);
+		}
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void NotifyLogUpdate(CompileTask log)
+		{
+			// With no observer set the jobs still run, and their state changes are simply not
+			// reported.
+			if(context.Observer != null)
+			{
+				context.Observer.Apply(log);
+			}
+		}
+	}
+}

@@ -26,7 +26,7 @@ namespace CCY4UL5UV5JvTcheJ2
 
         protected override void Execute(CancellationToken token)
         {
-            using (ObjectDataSource data = new ObjectDataSource(AppServices.Selection().GetItems()))
+            using (ObjectDataSource data = new ObjectDataSource(AppServices.Selection.SelectedObjects))
             {
                 CsvExport export = new CsvExport();
                 export.DataSource = data;

@@ -10,10 +10,8 @@ using DbObjects;
 using Devart.Shell;
 using ObjectLoading;
 using OperationStates;
-using QsySHtBxGck4pqEscc;
 using ScriptCompiling;
 using ScriptGeneration;
-using tXXT5UFCeG1fIeIFZL;
 
 namespace CompileJobs
 {
@@ -89,7 +87,7 @@ namespace CompileJobs
 			// Each job reports through a log created fresh for that call, so state never carries
 			// over from an earlier job.
 			CompileTask log = new CompileTask();
-			log.FgiSvOkcy(JobKind.Load);
+			log.SetJobKind(JobKind.Load);
 			// Started is always reported before the job runs, so an observer sees it even when the
 			// job throws at once.
 			SetInProgressState(log);
@@ -97,7 +95,7 @@ namespace CompileJobs
 			{
 				ObjectListLoader task = 
 					new ObjectListLoader(context);
-				task.l2vjZgnGn(cancellationToken);
+				task.Run(cancellationToken);
 			}
 			catch (System.Exception exception)
 			{
@@ -115,13 +113,13 @@ namespace CompileJobs
 		public void CompileObjects(IList<DbObjectInfo> list, CancellationToken cancellationToken)
 		{
 			CompileTask log = new CompileTask();
-			log.FgiSvOkcy(JobKind.Compile);
+			log.SetJobKind(JobKind.Compile);
 			SetInProgressState(log);
 			try
 			{
 				ScriptCompileOperation task = 
 					new ScriptCompileOperation(context, list);
-				task.l2vjZgnGn(cancellationToken);
+				task.Run(cancellationToken);
 			}
 			catch (System.Exception exception)
 			{
@@ -135,7 +133,7 @@ namespace CompileJobs
 		public string BuildScript(IList<DbObjectInfo> list, CancellationToken cancellationToken)
 		{
 			CompileTask log = new CompileTask();
-			log.FgiSvOkcy(JobKind.GenerateScript);
+			log.SetJobKind(JobKind.GenerateScript);
 			// Stays empty unless the job finishes, because any exception is rethrown before the
 			// return.
 			string result = string.Empty;
@@ -144,7 +142,7 @@ namespace CompileJobs
 			{
 				ScriptGenerationOperation task = 
 					new ScriptGenerationOperation(context, list);
-				task.l2vjZgnGn(cancellationToken);
+				task.Run(cancellationToken);
 				result = task.GetScript();
 			}
 			catch (System.Exception exception)
@@ -160,13 +158,13 @@ namespace CompileJobs
 		public void CompileByName(string name, CancellationToken cancellationToken)
 		{
 			CompileTask log = new CompileTask();
-			log.FgiSvOkcy(JobKind.CompileByName);
+			log.SetJobKind(JobKind.CompileByName);
 			SetInProgressState(log);
 			try
 			{
-				WAUD60JQCn1gnCIUTk task =
-					new WAUD60JQCn1gnCIUTk(context, name);
-				task.l2vjZgnGn(cancellationToken);
+				ExportToCsv task =
+					new ExportToCsv(context, name);
+				task.Run(cancellationToken);
 			}
 			catch (System.Exception exception)
 			{
@@ -181,20 +179,20 @@ namespace CompileJobs
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetInProgressState(CompileTask log)
 		{
-			log.QOce2eUbX(OperationState.Started);
+			log.SetOperation(OperationState.Started);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetFailedState(CompileTask log, System.Exception exception)
 		{
-			log.QOce2eUbX(OperationState.Failed);
-			log.QsyDSHtxG(exception);
+			log.SetOperation(OperationState.Failed);
+			log.SetError(exception);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetCompletedState(CompileTask log)
 		{
-			log.QOce2eUbX(OperationState.Completed);
+			log.SetOperation(OperationState.Completed);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -101,7 +101,7 @@ namespace CompileManagerDocuments
 
             // A link with no connection support produces a title without a connection name and the
             // default category.
-            IDataConnection dataConnection = link.ConnectionSupport() == null ? null : link.ConnectionSupport().DataConnection;
+            IDataConnection dataConnection = link.ConnectionSupport == null ? null : link.ConnectionSupport.DataConnection;
 
             int counter = 0;
             // Looks for the first caption no open document uses: "Invalid Object Manager (Dev)",
@@ -110,7 +110,7 @@ namespace CompileManagerDocuments
             while (true)
             {
                 string captionBase = "Invalid Object Manager" + (counter == 0 ? String.Empty : " " + counter);
-                string caption = GetDocumentTitle(captionBase, dataConnection == null ? String.Empty : link.ConnectionSupport().DataConnection.Name);
+                string caption = GetDocumentTitle(captionBase, dataConnection == null ? String.Empty : link.ConnectionSupport.DataConnection.Name);
 
                 IDocument document = ServiceManager.Documents.FindDocument(caption);
 
@@ -185,7 +185,7 @@ namespace CompileManagerDocuments
         {
             // Assumes every error passed in came from this provider, as CompileError; other types
             // make the cast throw.
-            _design.CompileManagerView.GetResultsPanel().GoToSqlObject(((CompileError)error).GetSourceObject());
+            _design.CompileManagerView.GetResultsPanel().FocusItem(((CompileError)error).GetSourceObject());
         }
 
         public void OnRemoveError(IError error)

@@ -81,7 +81,7 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IConnectionInfo GetActiveConnectionControl()
         {
-            return GetExecutor().Provider();
+            return GetExecutor().Provider;
         }
 
         #endregion
@@ -103,8 +103,8 @@ namespace CompileManagerUi
             }
 
             _objectExecutor = new CompileRunner(conPrevControl);
-            _objectExecutor.Init(this);
-            _objectExecutor.ErrorProvider(context);
+            _objectExecutor.Observer = this;
+            _objectExecutor.ErrorProvider = context;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -180,7 +180,7 @@ namespace CompileManagerUi
             // document for the current connection.
             ProcessTask(
                 () => script = ScriptSelectedAction(itemsToScript),
-                t => ServiceManager.Container[GetExecutor().Provider().ContainerKey()].Resolve<IOpenSqlDocumentProvider>(new object[0]).OpenSqlDocument(script, GetExecutor().Provider().ConnectionSupport(), null));
+                t => ServiceManager.Container[GetExecutor().Provider.ProviderId].Resolve<IOpenSqlDocumentProvider>(new object[0]).OpenSqlDocument(script, GetExecutor().Provider.ConnectionSupport, null));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -336,11 +336,11 @@ namespace CompileManagerUi
                                     // report service treats it as a message exception.
                                     row["Exception"] = taskInfo.Exception();
 
-                                    if (this.GetExecutor().ErrorProvider() != null &&
+                                    if (this.GetExecutor().ErrorProvider != null &&
                                         ServiceManager.GetService<IErrorReportService>()
                                             .IsMessageException(this, taskInfo.Exception()))
                                     {
-                                        this.GetExecutor().ErrorProvider().AddError(
+                                        this.GetExecutor().ErrorProvider.AddError(
                                             ErrorCategory.Error, taskInfo.Exception().Message, null,
                                             taskInfo.CompileObjectInstance());
                                     }
@@ -404,9 +404,9 @@ namespace CompileManagerUi
             AggregateException ae = e as AggregateException;
             if (ae == null)
             {
-                if (this.GetExecutor().ErrorProvider() != null && ServiceManager.GetService<IErrorReportService>().IsMessageException(this, e))
+                if (this.GetExecutor().ErrorProvider != null && ServiceManager.GetService<IErrorReportService>().IsMessageException(this, e))
                 {
-                    Action action = () => this.GetExecutor().ErrorProvider().AddError(
+                    Action action = () => this.GetExecutor().ErrorProvider.AddError(
                         ErrorCategory.Error, e.Message, null, null);
 
                     // The action is invoked directly when already on the UI thread. This avoids a
@@ -414,7 +414,7 @@ namespace CompileManagerUi
                     if (ServiceManager.SyncInvoke.InvokeRequired)
                         ServiceManager.SyncInvoke.Invoke(action, null);
                     else
-                        GetExecutor().ErrorProvider().AddError(ErrorCategory.Error, e.Message, null, null);
+                        GetExecutor().ErrorProvider.AddError(ErrorCategory.Error, e.Message, null, null);
                 }
                 else
                 {
@@ -434,7 +434,7 @@ namespace CompileManagerUi
             {
                 DataRow dr = dataTable.NewRow();
                 if (dataTable.Columns.Contains("Checked"))
-                    dr["Checked"] = false;
+                    dr["Checked"] = item.Kind == ObjectType.Checked;
                 dr["Type"] = item.Type;
                 dr["Name"] = item.Name;
                 dr["Owner"] = item.Schema;
@@ -525,8 +525,8 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearErrors()
         {
-            if (this.GetExecutor().ErrorProvider() != null)
-                ServiceManager.ErrorList.RemoveErrors(this.GetExecutor().ErrorProvider());
+            if (this.GetExecutor().ErrorProvider != null)
+                ServiceManager.ErrorList.RemoveErrors(this.GetExecutor().ErrorProvider);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -604,8 +604,8 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshSuccess(Task t)
         {
-            FillData(_dtActionRequired, GetExecutor().Selection().ActionRequitedObjects());
-            FillData(_dtNoActionRequired, GetExecutor().Selection().NoActionRequitedObjects());
+            FillData(_dtActionRequired, GetExecutor().Selection.SelectedObjects);
+            FillData(_dtNoActionRequired, GetExecutor().Selection.ExcludedObjects);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

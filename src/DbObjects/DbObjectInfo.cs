@@ -1,8 +1,6 @@
 using System.Runtime.CompilerServices;
-using BJFYntYuqiNldenCeK;
 using Devart.DbForge.Oracle;
 using Devart.Shell;
-using LYYoCaLvtlLSPAQ94g;
 
 namespace DbObjects
 {

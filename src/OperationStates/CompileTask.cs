@@ -10,6 +10,55 @@ namespace OperationStates
     /// outcomes of a started operation.
     /// </summary>
     internal enum OperationState{Started,Completed,Failed,}
+
+    internal enum JobKind{Load,Compile,GenerateScript,CompileByName,}
+
+    /// <summary>
+    /// One state report of a job: its kind, the object it concerns (null for a whole job), its state
+    /// and, once it failed, the exception.
+    /// </summary>
+    internal class CompileTask
+    {
+        private DbObjects.DbObjectInfo sqlObject;
+        private JobKind jobKind;
+        private OperationState operation;
+        private Exception error;
+
+        public void SetSqlObject(DbObjects.DbObjectInfo value)
+        {
+            sqlObject = value;
+        }
+
+        public DbObjects.DbObjectInfo CompileObjectInstance()
+        {
+            return sqlObject;
+        }
+
+        public void SetJobKind(JobKind value)
+        {
+            jobKind = value;
+        }
+
+        public void SetOperation(OperationState value)
+        {
+            operation = value;
+        }
+
+        public OperationState Status()
+        {
+            return operation;
+        }
+
+        public void SetError(Exception value)
+        {
+            error = value;
+        }
+
+        public Exception Exception()
+        {
+            return error;
+        }
+    }
 }
 
 namespace ConnectionMetadata
@@ -21,7 +70,7 @@ namespace ConnectionMetadata
 
     internal interface IConnectionInfo
     {
-        System.Guid ConnectionId { get; }
+        System.Guid ProviderId { get; }
         IDataConnectionSupport ConnectionSupport { get; }
         IList<string> ObjectNames { get; }
         /// <summary>
@@ -34,6 +83,7 @@ namespace ChangeHandling
 {
     using System;
     using System.CodeDom.Compiler;
+    using OperationStates;
 
     internal interface IChangeApplier
     {

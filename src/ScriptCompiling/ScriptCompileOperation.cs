@@ -30,9 +30,9 @@ namespace ScriptCompiling
         {
             // One executor is set up once and reused for every object; only its moniker, error
             // provider and SQL change per iteration.
-            ISqlExecutor queryExecutor = IocContainerExtentions.Resolve<ISqlExecutor>(ServiceManager.GetContainer(AppServices.Provider().ConnectionSupport().Provider));
+            ISqlExecutor queryExecutor = IocContainerExtentions.Resolve<ISqlExecutor>(ServiceManager.GetContainer(AppServices.Provider.ConnectionSupport.Provider));
             queryExecutor.Name = "Compile";
-            queryExecutor.ConnectionSupport = AppServices.Provider().ConnectionSupport();
+            queryExecutor.ConnectionSupport = AppServices.Provider.ConnectionSupport;
             // Errors go to the per-object collector instead of message boxes, so a batch of
             // compiles is never stopped by a dialog.
             queryExecutor.ShowErrorMessages = false;
@@ -52,11 +52,11 @@ namespace ScriptCompiling
 
                 // A new collector per object keeps one object's compile errors from being counted
                 // against the next.
-                CompileErrorCollector sqlObjectManager = new CompileErrorCollector(AppServices.ErrorProvider(), sqlObject);
+                CompileErrorCollector sqlObjectManager = new CompileErrorCollector(AppServices.ErrorProvider, sqlObject);
 
                 try
                 {
-                    queryExecutor.Moniker = (AppServices.ErrorProvider() as IDocument).Moniker;
+                    queryExecutor.Moniker = (AppServices.ErrorProvider as IDocument).Moniker;
                     queryExecutor.ErrorProvider = sqlObjectManager;
                     queryExecutor.Sql = _sqlObjectGenerator.Generate(sqlObject);
                     queryExecutor.Start(true);
@@ -86,7 +86,7 @@ namespace ScriptCompiling
                 }
                 // Runs only if no exception escapes the loop body; exceptions are caught above, so
                 // only cancellation skips marking objects.
-                sqlObject.Kind(ObjectType.Processed);
+                sqlObject.Kind = ObjectType.Processed;
             }
         }
     }

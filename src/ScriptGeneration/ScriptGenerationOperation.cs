@@ -40,7 +40,7 @@ namespace ScriptGeneration
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void Execute(CancellationToken token)
         {
-            StringBuilder script = new StringBuilder(DbForgeUtils.GenerateScriptHeader(AppServices.Provider().ConnectionSupport(), false));
+            StringBuilder script = new StringBuilder(DbForgeUtils.GenerateScriptHeader(AppServices.Provider.ConnectionSupport, false));
             script.AppendLine();
             script.AppendLine();
             foreach (DbObjectInfo sql in _toScript)

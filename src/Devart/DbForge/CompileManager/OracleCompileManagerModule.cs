@@ -15,13 +15,11 @@ using Devart.Shell;
 using Devart.Shell.Common;
 using Devart.Shell.Controls;
 using Devart.DbForge.Utils;
-using BJFYntYuqiNldenCeK;
 using CompileContexts;
 using CompileManagerDocuments;
 using CompileManagerUi;
 using ConnectionProviders;
 using DbObjects;
-using GDaiup8PZG0le1cHEQ;
 
 namespace Devart.DbForge.CompileManager
 {
@@ -198,7 +196,7 @@ namespace Devart.DbForge.CompileManager
             link.ObjectFilters = new List<string> { GetCompileObjectType(dbObjectCollection.ItemType) };
             return link;
         }
-        private static OracleConnectionProvider CreateLink(IDataConnection dataConnection)
+        internal static OracleConnectionProvider CreateLink(IDataConnection dataConnection)
         {
             IDataConnectionSupport dcs = dataConnection.ConnectionSupport;
             OracleConnectionProvider link = new OracleConnectionProvider();
@@ -222,7 +220,7 @@ namespace ObjectLoading
         {
         }
 
-        protected override void ExecuteLoad(CancellationToken token)
+        protected override void Execute(CancellationToken token)
         {
             // DBA_OBJECTS covers every schema and needs DBA rights; without them ALL_OBJECTS lists
             // only what this user can access, so invalid objects the user cannot see are left out.
@@ -251,8 +249,8 @@ ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectViewModifier, objects, owners);
             {
                 // Both lists are cleared only once the reader is open, so a query that fails
                 // before that leaves the previous results in place.
-                AppServices.Selection.InternalInvalidNodes.Clear();
-                AppServices.Selection.InternalValidNodes.Clear();
+                AppServices.Selection.SelectedObjects.Clear();
+                AppServices.Selection.ExcludedObjects.Clear();
 
                 while (reader.Read())
                 {
@@ -270,12 +268,12 @@ ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectViewModifier, objects, owners);
                     if (string.Compare(node.Status, "VALID", true) == 0)
                     {
                         node.Kind = ObjectType.Unchecked;
-                        AppServices.Selection.InternalValidNodes.Add(node);
+                        AppServices.Selection.ExcludedObjects.Add(node);
                     }
                     else
                     {
                         node.Kind = ObjectType.Checked;
-                        AppServices.Selection.InternalInvalidNodes.Add(node);
+                        AppServices.Selection.SelectedObjects.Add(node);
                     }
                 }
             });

@@ -1,0 +1,52 @@
+using System.Runtime.CompilerServices;
+using System.Threading;
+using OperationStates;
+
+namespace CompileContexts
+{
+	/// <summary>
+	/// Base of every job: it works on the context it is given and reports state changes of single
+	/// objects to the context's observer.
+	/// </summary>
+	internal abstract class ObjectLoadOperation
+	{
+		private CompileContext appServices;
+		#region Initialization
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected ObjectLoadOperation(CompileContext context)
+		{
+			appServices = context;
+		}
+
+		#endregion
+
+		#region Public properties
+
+		public CompileContext AppServices
+		{
+			get
+			{
+				return appServices;
+			}
+		}
+
+		#endregion
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Run(CancellationToken token)
+		{
+			Execute(token);
+		}
+
+		protected abstract void Execute(CancellationToken token);
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected void OnErrorChange(CompileTask task)
+		{
+			// With no observer the state change is not reported, as in CompileRunner.
+			if (appServices.Observer != null)
+				appServices.Observer.Apply(task);
+		}
+	}
+}

@@ -172,7 +172,7 @@ class CompileManagerControl : UserControl
         grid.Dock = DockStyle.Fill;
         grid.AllowUserToAddRows = grid.AllowUserToDeleteRows = false;
         grid.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
-        grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.AllCells;
+        grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
         label.Dock = DockStyle.Top;
         panel.Controls.Add(grid);
         panel.Controls.Add(label);

@@ -335,45 +335,45 @@ namespace Devart.Shell
     }
 
     /// <summary>The error list: entries from any thread, shown in the shell window.</summary>
-    public class ErrorList : ListView
+    public class ErrorList
     {
+        public readonly ListView View = new ListView { View = System.Windows.Forms.View.Details, FullRowSelect = true, Dock = DockStyle.Fill };
+
         public ErrorList()
         {
-            View = View.Details;
-            FullRowSelect = true;
-            Columns.Add("Description", 600);
-            Columns.Add("File", 200);
-            DoubleClick += (s, e) => { if (SelectedItems.Count > 0) Navigate((IError)SelectedItems[0].Tag); };
+            View.Columns.Add("Description", 600);
+            View.Columns.Add("File", 200);
+            View.DoubleClick += (s, e) => { if (View.SelectedItems.Count > 0) Navigate((IError)View.SelectedItems[0].Tag); };
         }
 
         public List<IError> Errors
         {
-            get { return Items.Cast<ListViewItem>().Select(i => (IError)i.Tag).ToList(); }
+            get { return View.Items.Cast<ListViewItem>().Select(i => (IError)i.Tag).ToList(); }
         }
 
         public ErrorList Window { get { return this; } }
 
         public void Activate()
         {
-            Focus();
+            View.Focus();
         }
 
         public void Add(IError error)
         {
-            if (InvokeRequired)
+            if (View.InvokeRequired)
             {
-                Invoke((MethodInvoker)(() => Add(error)));
+                View.Invoke((MethodInvoker)(() => Add(error)));
                 return;
             }
             Error entry = error as Error;
-            Items.Add(new ListViewItem(new[] { error.Text, entry == null ? string.Empty : entry.FileName }) { Tag = error });
+            View.Items.Add(new ListViewItem(new[] { error.Text, entry == null ? string.Empty : entry.FileName }) { Tag = error });
         }
 
         public void RemoveErrors(IErrorProvider provider)
         {
-            foreach (ListViewItem item in Items.Cast<ListViewItem>().Where(i => ((IError)i.Tag).Provider == provider).ToList())
+            foreach (ListViewItem item in View.Items.Cast<ListViewItem>().Where(i => ((IError)i.Tag).Provider == provider).ToList())
             {
-                Items.Remove(item);
+                View.Items.Remove(item);
                 provider.OnRemoveError((IError)item.Tag);
             }
         }
@@ -440,7 +440,7 @@ namespace Devart.Shell
     {
         public static ShellWindow MainWindow { get; private set; }
         public static ISynchronizeInvoke SyncInvoke { get { return MainWindow; } }
-        public static ErrorList ErrorList { get { return MainWindow.ErrorList; } }
+        public static ErrorList ErrorList { get; private set; }
         public static ShellInfo Shell { get; private set; }
         public static CommandService Commands { get; private set; }
         public static CommandBars CommandBars { get; private set; }
@@ -455,6 +455,7 @@ namespace Devart.Shell
         internal static void Start(ShellWindow window)
         {
             MainWindow = window;
+            ErrorList = window.ErrorList;
             Shell = new ShellInfo();
             Commands = new CommandService();
             CommandBars = new CommandBars();

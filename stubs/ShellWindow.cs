@@ -19,7 +19,7 @@ namespace Devart.Shell
         };
 
         public readonly TabControl Tabs = new TabControl { Dock = DockStyle.Fill };
-        public readonly ErrorList ErrorList = new ErrorList { Dock = DockStyle.Fill };
+        public readonly ErrorList ErrorList = new ErrorList();
         public readonly TreeView Explorer = new TreeView { Dock = DockStyle.Fill, HideSelection = false };
         private readonly ToolStripMenuItem _database = new ToolStripMenuItem("Database");
 
@@ -34,12 +34,17 @@ namespace Devart.Shell
             _database.DropDownItems.Add("(no commands)");
             _database.DropDownOpening += (s, e) => BuildDatabaseMenu();
             menu.Items.AddRange(new ToolStripItem[] { file, _database });
-            SplitContainer main = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 240 };
-            SplitContainer documents = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 480 };
+            SplitContainer main = new SplitContainer { Dock = DockStyle.Fill };
+            SplitContainer documents = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
+            Load += (s, e) =>
+            {
+                main.SplitterDistance = 240;
+                documents.SplitterDistance = 480;
+            };
             main.Panel1.Controls.Add(Explorer);
             main.Panel2.Controls.Add(documents);
             documents.Panel1.Controls.Add(Tabs);
-            documents.Panel2.Controls.Add(ErrorList);
+            documents.Panel2.Controls.Add(ErrorList.View);
             Controls.Add(main);
             Controls.Add(menu);
             MainMenuStrip = menu;

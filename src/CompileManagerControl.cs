@@ -76,13 +76,15 @@ class CompileManagerControl : UserControl
     /// </summary>
     public void ShowCompileManagerTab(IConnectionInfo link)
     {
+        // The document hands itself over on ConnectionsChanged, so a connection chosen here before
+        // any link still reports to it.
+        if (ConnectionsChanged != null)
+            ConnectionsChanged(this, link);
         _presenter.Connect(link, _document);
         _link = link;
         ConnectionSelector.SelectedIndexChanged -= OnConnectionSelected;
         ConnectionSelector.SelectedItem = link.ConnectionSupport.DataConnection;
         ConnectionSelector.SelectedIndexChanged += OnConnectionSelected;
-        if (ConnectionsChanged != null)
-            ConnectionsChanged(this, link);
         _presenter.Refresh();
     }
 

@@ -59,6 +59,9 @@ public class JobTests
             Assert.Equal(document.Name, document.Window.Caption);
             Assert.Equal(host.Dev.CategoryId, document.CategoryId);
             Assert.Equal(4, Host.ActionRequired(document).Rows.Count);
+            Host.Click(document, "Compile");
+            Host.WaitIdle(document);
+            Assert.Single(ServiceManager.ErrorList.Errors);
         }
     }
 

@@ -118,7 +118,7 @@ namespace Devart.DbForge
                 return Command(connection, sql, args).ExecuteScalar();
         }
 
-        private static SqliteCommand Command(SqliteConnection connection, string sql, object[] args)
+        internal static SqliteCommand Command(SqliteConnection connection, string sql, object[] args)
         {
             SqliteCommand command = new SqliteCommand(sql, connection);
             for (int i = 0; i < args.Length; i++)
@@ -169,14 +169,10 @@ namespace Devart.DbForge
                 }
                 int errors = 0;
                 using (SqliteConnection db = connection.Open())
-                using (SqliteCommand command = new SqliteCommand("SELECT LINE, POSITION, TEXT FROM DBA_ERRORS" + string.Format(Where, "NAME", "TYPE") + " ORDER BY LINE, POSITION", db))
-                {
-                    for (int i = 0; i < key.Length; i++)
-                        command.Parameters.AddWithValue("@p" + i, key[i]);
-                    using (IDataReader reader = command.ExecuteReader())
-                        for (; reader.Read(); errors++)
-                            ErrorProvider.AddError(ErrorCategory.Error, string.Format("{0} {1}.{2} ({3}:{4}): {5}", type, key[0], key[1], reader.GetInt32(0), reader.GetInt32(1), reader.GetString(2)), null, null);
-                }
+                using (SqliteCommand command = OracleDataConnection.Command(db, "SELECT LINE, POSITION, TEXT FROM DBA_ERRORS" + string.Format(Where, "NAME", "TYPE") + " ORDER BY LINE, POSITION", key))
+                using (IDataReader reader = command.ExecuteReader())
+                    for (; reader.Read(); errors++)
+                        ErrorProvider.AddError(ErrorCategory.Error, string.Format("{0} {1}.{2} ({3}:{4}): {5}", type, key[0], key[1], reader.GetInt32(0), reader.GetInt32(1), reader.GetString(2)), null, null);
                 connection.Execute("UPDATE DBA_OBJECTS SET STATUS = @p3" + string.Format(Where, "OBJECT_NAME", "OBJECT_TYPE"), key[0], key[1], key[2], errors > 0 ? "INVALID" : "VALID");
             }
             catch (DbException ex)

@@ -174,11 +174,16 @@ public class JobTests
         using (Host host = new Host())
         {
             CompileManagerDocument document = host.Open(host.Dev);
+            // A refresh that has just ended, its continuations still queued on the UI thread.
+            Host.Presenter(document).Refresh();
+            SpinWait.SpinUntil(() => !Host.Presenter(document).IsBusy());
+            Thread.Sleep(100);
             using (SqliteConnection server = host.Dev.Open())
             {
                 // The server is held busy, so the refresh is still running when it is cancelled.
                 new SqliteCommand("BEGIN EXCLUSIVE; INSERT INTO DBA_OBJECTS VALUES ('SCOTT', 'A0', 'PROCEDURE', 'INVALID')", server).ExecuteNonQuery();
                 Host.Click(document, "Refresh");
+                Application.DoEvents();
                 Assert.True(Host.Presenter(document).IsBusy());
                 Host.Click(document, "Cancel");
                 new SqliteCommand("COMMIT", server).ExecuteNonQuery();

@@ -391,7 +391,8 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void Action_RefreshFinish(Task t)
         {
-            if (_cancellationTokenSource != null)
+            // A finish that runs after the next task has started leaves that task's token source.
+            if (_cancellationTokenSource != null && t == _task)
             {
                 _cancellationTokenSource.Dispose();
                 _cancellationTokenSource = null;

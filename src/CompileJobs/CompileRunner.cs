@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using CCY4UL5UV5JvTcheJ2;
 using ChangeHandling;
 using CompileContexts;
 using CompileSelections;
 using ConnectionMetadata;
+using CsvExporting;
 using DbObjects;
 using Devart.Shell;
 using ObjectLoading;

@@ -7,7 +7,7 @@ using Devart.DbForge;
 using Devart.DbForge.DataExport;
 using Devart.DbForge.DataExport.Csv;
 
-namespace CCY4UL5UV5JvTcheJ2
+namespace CsvExporting
 {
     /// <summary>
     /// Writes the current selection to a CSV file, with one column for each DbObjectInfo property

@@ -7,21 +7,19 @@ using Devart.DbForge;
 namespace ConnectionProviders
 {
 	/// <summary>
-	/// The setters are crossed: SchemaFilters fills ObjectNames and ObjectFilters fills
-	/// ExcludedNames.
+	/// SchemaFilters lists the owners to show and ObjectFilters their object types.
 	/// </summary>
 	internal class OracleConnectionProvider : IConnectionInfo
 	{
 		private IDataConnectionSupport connectionSupport;
-		private IList<string> objectNames;
-		private IList<string> excludedNames;
+		private IList<string> schemaFilters;
+		private IList<string> objectFilters;
 		#region Initialization
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public OracleConnectionProvider()
 		{
-			// ObjectFilters and SchemaFilters are assigned so that ExcludedNames and ObjectNames
-			// start as empty lists, not null.
+			// ObjectFilters and SchemaFilters start as empty lists, not null.
 			ObjectFilters = new List<string>();
 			SchemaFilters = new List<string>();
 		}
@@ -50,35 +48,27 @@ namespace ConnectionProviders
 			}
 		}
 
-		public IList<string> ObjectNames
-		{
-			get
-			{
-				return objectNames;
-			}
-		}
-
 		public IList<string> SchemaFilters
 		{
-			set
-			{
-				objectNames = value;
-			}
-		}
-
-		public IList<string> ExcludedNames
-		{
 			get
 			{
-				return excludedNames;
+				return schemaFilters;
+			}
+			set
+			{
+				schemaFilters = value;
 			}
 		}
 
 		public IList<string> ObjectFilters
 		{
+			get
+			{
+				return objectFilters;
+			}
 			set
 			{
-				excludedNames = value;
+				objectFilters = value;
 			}
 		}
 

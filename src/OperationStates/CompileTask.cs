@@ -72,11 +72,11 @@ namespace ConnectionMetadata
     {
         System.Guid ProviderId { get; }
         IDataConnectionSupport ConnectionSupport { get; }
-        IList<string> ObjectNames { get; }
+        IList<string> SchemaFilters { get; }
         /// <summary>
-        /// Names listed here are the ones to skip, kept apart from ObjectNames.
+        /// The object types listed, kept apart from the schemas in SchemaFilters.
         /// </summary>
-        IList<string> ExcludedNames { get; }}
+        IList<string> ObjectFilters { get; }}
 }
 
 namespace ChangeHandling

@@ -225,25 +225,25 @@ namespace ObjectLoading
             // DBA_OBJECTS covers every schema and needs DBA rights; without them ALL_OBJECTS lists
             // only what this user can access, so invalid objects the user cannot see are left out.
             bool hasDbaPrivileges = (bool)AppServices.Provider.ConnectionSupport.ServerInformation.GetProperty("HasDbaPrivileges");
-            string objectViewModifier = hasDbaPrivileges ? "DBA_OBJECTS" : "ALL_OBJECTS";
+            string objectView = hasDbaPrivileges ? "DBA_OBJECTS" : "ALL_OBJECTS";
             ISchemaObjectNameConverter nameConverter = ServiceManager.GetContainer(AppServices.Provider.ConnectionSupport.Provider).Resolve<ISchemaObjectNameConverter>();
-            // ExcludedNames are joined as quoted literals for the OBJECT_TYPE IN list, e.g.
+            // ObjectFilters are joined as quoted literals for the OBJECT_TYPE IN list, e.g.
             // "PROCEDURE" and "PACKAGE BODY" give 'PROCEDURE', 'PACKAGE BODY'. An empty list
             // yields IN(), which the server rejects as a syntax error.
-            string objects = AppServices.Provider.ExcludedNames.Aggregate(new StringBuilder(), 
+            string objectTypes = AppServices.Provider.ObjectFilters.Aggregate(new StringBuilder(), 
                 (a, b) => a.AppendFormat("{0}'{1}'",
                 a.Length > 0 ? ", " : null, b)).ToString();
             // Owner names go through DoubleStringQuote before being wrapped in quotes, so a single
             // quote inside a name is doubled. Type names in the list above are not passed through
             // it.
-            string owners = AppServices.Provider.ObjectNames.Aggregate(new StringBuilder(), 
+            string owners = AppServices.Provider.SchemaFilters.Aggregate(new StringBuilder(), 
                 (a, b) => a.AppendFormat("{0}'{1}'", 
                 a.Length > 0 ? ", " : null, nameConverter.DoubleStringQuote(b))).ToString();
             // Rows come back sorted by owner, then type, then name, so each list is filled in that
             // display order.
             string sql = string.Format(@"SELECT OWNER, OBJECT_NAME, OBJECT_TYPE, STATUS FROM {0}
 WHERE OBJECT_TYPE IN({1}) AND OWNER IN({2})
-ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectViewModifier, objects, owners);
+ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectView, objectTypes, owners);
 
             QueryHelper.ExecuteReader(AppServices.Provider.ConnectionSupport, sql, delegate(IDataReader reader)
             {

@@ -10,24 +10,24 @@ namespace CompileContexts
 	/// </summary>
 	internal abstract class ObjectLoadOperation
 	{
-		private CompileContext appServices;
+		private CompileContext context;
 		#region Initialization
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected ObjectLoadOperation(CompileContext context)
 		{
-			appServices = context;
+			this.context = context;
 		}
 
 		#endregion
 
 		#region Public properties
 
-		public CompileContext AppServices
+		public CompileContext Context
 		{
 			get
 			{
-				return appServices;
+				return context;
 			}
 		}
 
@@ -42,11 +42,11 @@ namespace CompileContexts
 		protected abstract void Execute(CancellationToken token);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected void OnErrorChange(CompileTask task)
+		protected void OnStateChange(CompileTask task)
 		{
 			// With no observer the state change is not reported, as in CompileRunner.
-			if (appServices.Observer != null)
-				appServices.Observer.Apply(task);
+			if (context.Observer != null)
+				context.Observer.Apply(task);
 		}
 	}
 }

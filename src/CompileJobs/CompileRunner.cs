@@ -179,20 +179,20 @@ namespace CompileJobs
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetInProgressState(CompileTask log)
 		{
-			log.SetOperation(OperationState.Started);
+			log.SetStatus(OperationState.Started);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetFailedState(CompileTask log, System.Exception exception)
 		{
-			log.SetOperation(OperationState.Failed);
+			log.SetStatus(OperationState.Failed);
 			log.SetError(exception);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetCompletedState(CompileTask log)
 		{
-			log.SetOperation(OperationState.Completed);
+			log.SetStatus(OperationState.Completed);
 			NotifyLogUpdate(log);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -18,15 +18,15 @@ namespace CsvExporting
         private string _fileName;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ExportToCsv(CompileContext op, string fileName)
-            : base(op)
+        public ExportToCsv(CompileContext context, string fileName)
+            : base(context)
         {
             this._fileName = fileName;
         }
 
         protected override void Execute(CancellationToken token)
         {
-            using (ObjectDataSource data = new ObjectDataSource(AppServices.Selection.SelectedObjects))
+            using (ObjectDataSource data = new ObjectDataSource(Context.Selection.SelectedObjects))
             {
                 CsvExport export = new CsvExport();
                 export.DataSource = data;

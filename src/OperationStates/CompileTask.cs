@@ -39,7 +39,7 @@ namespace OperationStates
             jobKind = value;
         }
 
-        public void SetOperation(OperationState value)
+        public void SetStatus(OperationState value)
         {
             operation = value;
         }

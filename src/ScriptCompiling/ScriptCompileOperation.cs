@@ -17,11 +17,11 @@ namespace ScriptCompiling
     class ScriptCompileOperation : ObjectLoadOperation
     {
         private IEnumerable<DbObjectInfo> _objectsToCompile;
-        private ScriptBuilder _sqlObjectGenerator = new ScriptBuilder();
+        private ScriptBuilder _scriptBuilder = new ScriptBuilder();
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ScriptCompileOperation(CompileContext op, IEnumerable<DbObjectInfo> objectsToCompile)
-            : base(op)
+        public ScriptCompileOperation(CompileContext context, IEnumerable<DbObjectInfo> objectsToCompile)
+            : base(context)
         {
             _objectsToCompile = objectsToCompile;
         }
@@ -30,9 +30,9 @@ namespace ScriptCompiling
         {
             // One executor is set up once and reused for every object; only its moniker, error
             // provider and SQL change per iteration.
-            ISqlExecutor queryExecutor = IocContainerExtentions.Resolve<ISqlExecutor>(ServiceManager.GetContainer(AppServices.Provider.ConnectionSupport.Provider));
+            ISqlExecutor queryExecutor = IocContainerExtentions.Resolve<ISqlExecutor>(ServiceManager.GetContainer(Context.Provider.ConnectionSupport.Provider));
             queryExecutor.Name = "Compile";
-            queryExecutor.ConnectionSupport = AppServices.Provider.ConnectionSupport;
+            queryExecutor.ConnectionSupport = Context.Provider.ConnectionSupport;
             // Errors go to the per-object collector instead of message boxes, so a batch of
             // compiles is never stopped by a dialog.
             queryExecutor.ShowErrorMessages = false;
@@ -44,45 +44,45 @@ namespace ScriptCompiling
                 // runs to the end.
                 token.ThrowIfCancellationRequested();
 
-                CompileTask errorItem = new CompileTask();
-                errorItem.SetSqlObject(sqlObject);
-                errorItem.SetJobKind(JobKind.Compile);
-                errorItem.SetOperation(OperationState.Started);
-                OnErrorChange(errorItem);
+                CompileTask task = new CompileTask();
+                task.SetSqlObject(sqlObject);
+                task.SetJobKind(JobKind.Compile);
+                task.SetStatus(OperationState.Started);
+                OnStateChange(task);
 
                 // A new collector per object keeps one object's compile errors from being counted
                 // against the next.
-                CompileErrorCollector sqlObjectManager = new CompileErrorCollector(AppServices.ErrorProvider, sqlObject);
+                CompileErrorCollector errorCollector = new CompileErrorCollector(Context.ErrorProvider, sqlObject);
 
                 try
                 {
-                    queryExecutor.Moniker = (AppServices.ErrorProvider as IDocument).Moniker;
-                    queryExecutor.ErrorProvider = sqlObjectManager;
-                    queryExecutor.Sql = _sqlObjectGenerator.Generate(sqlObject);
+                    queryExecutor.Moniker = (Context.ErrorProvider as IDocument).Moniker;
+                    queryExecutor.ErrorProvider = errorCollector;
+                    queryExecutor.Sql = _scriptBuilder.Generate(sqlObject);
                     queryExecutor.Start(true);
 
                     // Start(true) returns normally even when the server reports compile errors, so
                     // failure is decided by whether the collector received any.
-                    if (sqlObjectManager.HasErrors())
+                    if (errorCollector.HasErrors())
                     {
-                        errorItem.SetError(new MessageException(sqlObjectManager.GetErrorMessage()));
-                        errorItem.SetOperation(OperationState.Failed);
+                        task.SetError(new MessageException(errorCollector.GetErrorMessage()));
+                        task.SetStatus(OperationState.Failed);
                     }
                     else
                     {
-                        errorItem.SetOperation(OperationState.Completed);
+                        task.SetStatus(OperationState.Completed);
                     }
                 }
                 catch (Exception ex)
                 {
-                    errorItem.SetOperation(OperationState.Failed);
-                    errorItem.SetError(ex);
+                    task.SetStatus(OperationState.Failed);
+                    task.SetError(ex);
                 }
                 finally
                 {
                     // Runs on success, on a reported error and on an exception, so every Started
                     // update is always followed by a final one.
-                    OnErrorChange(errorItem);
+                    OnStateChange(task);
                 }
                 // Runs only if no exception escapes the loop body; exceptions are caught above, so
                 // only cancellation skips marking objects.

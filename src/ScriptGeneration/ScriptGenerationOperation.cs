@@ -15,11 +15,11 @@ namespace ScriptGeneration
     {
         private IList<DbObjectInfo> _toScript;
         private string _script;
-        private ScriptBuilder _sqlObjectGenerator = new ScriptBuilder();
+        private ScriptBuilder _scriptBuilder = new ScriptBuilder();
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public ScriptGenerationOperation(CompileContext op, IList<DbObjectInfo> toScript)
-            : base(op)
+        public ScriptGenerationOperation(CompileContext context, IList<DbObjectInfo> toScript)
+            : base(context)
         {
             _toScript = toScript;
         }
@@ -40,16 +40,16 @@ namespace ScriptGeneration
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void Execute(CancellationToken token)
         {
-            StringBuilder script = new StringBuilder(DbForgeUtils.GenerateScriptHeader(AppServices.Provider.ConnectionSupport, false));
+            StringBuilder script = new StringBuilder(DbForgeUtils.GenerateScriptHeader(Context.Provider.ConnectionSupport, false));
             script.AppendLine();
             script.AppendLine();
-            foreach (DbObjectInfo sql in _toScript)
+            foreach (DbObjectInfo sqlObject in _toScript)
             {
                 token.ThrowIfCancellationRequested();
 
                 // Each generated statement is ended with a semicolon, giving one statement per
                 // object.
-                script.Append(_sqlObjectGenerator.Generate(sql)).AppendLine(";");
+                script.Append(_scriptBuilder.Generate(sqlObject)).AppendLine(";");
             }
             SetScript(script.ToString());
         }

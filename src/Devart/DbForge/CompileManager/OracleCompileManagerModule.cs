@@ -215,8 +215,8 @@ namespace ObjectLoading
 {
     internal class ObjectListLoader : ObjectLoadOperation
     {
-        public ObjectListLoader(CompileContext parent)
-            : base(parent)
+        public ObjectListLoader(CompileContext context)
+            : base(context)
         {
         }
 
@@ -224,19 +224,19 @@ namespace ObjectLoading
         {
             // DBA_OBJECTS covers every schema and needs DBA rights; without them ALL_OBJECTS lists
             // only what this user can access, so invalid objects the user cannot see are left out.
-            bool hasDbaPrivileges = (bool)AppServices.Provider.ConnectionSupport.ServerInformation.GetProperty("HasDbaPrivileges");
+            bool hasDbaPrivileges = (bool)Context.Provider.ConnectionSupport.ServerInformation.GetProperty("HasDbaPrivileges");
             string objectView = hasDbaPrivileges ? "DBA_OBJECTS" : "ALL_OBJECTS";
-            ISchemaObjectNameConverter nameConverter = ServiceManager.GetContainer(AppServices.Provider.ConnectionSupport.Provider).Resolve<ISchemaObjectNameConverter>();
+            ISchemaObjectNameConverter nameConverter = ServiceManager.GetContainer(Context.Provider.ConnectionSupport.Provider).Resolve<ISchemaObjectNameConverter>();
             // ObjectFilters are joined as quoted literals for the OBJECT_TYPE IN list, e.g.
             // "PROCEDURE" and "PACKAGE BODY" give 'PROCEDURE', 'PACKAGE BODY'. An empty list
             // yields IN(), which the server rejects as a syntax error.
-            string objectTypes = AppServices.Provider.ObjectFilters.Aggregate(new StringBuilder(), 
+            string objectTypes = Context.Provider.ObjectFilters.Aggregate(new StringBuilder(), 
                 (a, b) => a.AppendFormat("{0}'{1}'",
                 a.Length > 0 ? ", " : null, b)).ToString();
             // Owner names go through DoubleStringQuote before being wrapped in quotes, so a single
             // quote inside a name is doubled. Type names in the list above are not passed through
             // it.
-            string owners = AppServices.Provider.SchemaFilters.Aggregate(new StringBuilder(), 
+            string owners = Context.Provider.SchemaFilters.Aggregate(new StringBuilder(), 
                 (a, b) => a.AppendFormat("{0}'{1}'", 
                 a.Length > 0 ? ", " : null, nameConverter.DoubleStringQuote(b))).ToString();
             // Rows come back sorted by owner, then type, then name, so each list is filled in that
@@ -245,12 +245,12 @@ namespace ObjectLoading
 WHERE OBJECT_TYPE IN({1}) AND OWNER IN({2})
 ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectView, objectTypes, owners);
 
-            QueryHelper.ExecuteReader(AppServices.Provider.ConnectionSupport, sql, delegate(IDataReader reader)
+            QueryHelper.ExecuteReader(Context.Provider.ConnectionSupport, sql, delegate(IDataReader reader)
             {
                 // Both lists are cleared only once the reader is open, so a query that fails
                 // before that leaves the previous results in place.
-                AppServices.Selection.SelectedObjects.Clear();
-                AppServices.Selection.ExcludedObjects.Clear();
+                Context.Selection.SelectedObjects.Clear();
+                Context.Selection.ExcludedObjects.Clear();
 
                 while (reader.Read())
                 {
@@ -268,12 +268,12 @@ ORDER BY OWNER, OBJECT_TYPE, OBJECT_NAME", objectView, objectTypes, owners);
                     if (string.Compare(node.Status, "VALID", true) == 0)
                     {
                         node.Kind = ObjectType.Unchecked;
-                        AppServices.Selection.ExcludedObjects.Add(node);
+                        Context.Selection.ExcludedObjects.Add(node);
                     }
                     else
                     {
                         node.Kind = ObjectType.Checked;
-                        AppServices.Selection.SelectedObjects.Add(node);
+                        Context.Selection.SelectedObjects.Add(node);
                     }
                 }
             });

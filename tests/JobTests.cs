@@ -161,7 +161,7 @@ public class JobTests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
             CompileJobs.CompileRunner runner = Host.Runner(document);
             runner.Run(CancellationToken.None);
-            runner.CompileByName(file, CancellationToken.None);
+            runner.ExportCsv(file, CancellationToken.None);
             Assert.Equal(new[] { "Owner,Name,Type,Status", "SCOTT,PKG,PACKAGE BODY,INVALID", "SCOTT,P1,PROCEDURE,INVALID",
                 "SCOTT,P2,PROCEDURE,INVALID", "SCOTT,T1,TYPE,INVALID" }, File.ReadAllLines(file));
             File.Delete(file);

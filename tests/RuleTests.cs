@@ -69,11 +69,11 @@ public class RuleTests
             runner.Run(CancellationToken.None);
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "kept");
-            Assert.Throws<IOException>(() => runner.CompileByName(file, CancellationToken.None));
+            Assert.Throws<IOException>(() => runner.ExportCsv(file, CancellationToken.None));
             Assert.Equal("kept", File.ReadAllText(file));
 
             File.Delete(file);
-            runner.CompileByName(file, new CancellationToken(true));
+            runner.ExportCsv(file, new CancellationToken(true));
             Assert.Equal(new[] { "Owner,Name,Type,Status" }, File.ReadAllLines(file));
             File.Delete(file);
         }

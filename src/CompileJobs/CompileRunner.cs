@@ -27,10 +27,9 @@ namespace CompileJobs
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public CompileRunner(IConnectionInfo provider)
 		{
-			CompileContext newContext = new CompileContext();
-			newContext.Selection = new CompileSelection();
-			newContext.Provider = provider;
-			context = newContext;
+			context = new CompileContext();
+			context.Selection = new CompileSelection();
+			context.Provider = provider;
 		}
 
 		#endregion
@@ -155,7 +154,7 @@ namespace CompileJobs
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public void CompileByName(string name, CancellationToken cancellationToken)
+		public void ExportCsv(string fileName, CancellationToken cancellationToken)
 		{
 			CompileTask log = new CompileTask();
 			log.SetJobKind(JobKind.CompileByName);
@@ -163,7 +162,7 @@ namespace CompileJobs
 			try
 			{
 				ExportToCsv task =
-					new ExportToCsv(context, name);
+					new ExportToCsv(context, fileName);
 				task.Run(cancellationToken);
 			}
 			catch (System.Exception exception)

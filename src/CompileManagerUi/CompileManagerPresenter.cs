@@ -520,7 +520,7 @@ namespace CompileManagerUi
         private void ExportToCsvAction(string fileName)
         {
             ValidateLaysense();
-            this.GetExecutor().CompileByName(fileName, _cancellationTokenSource.Token);
+            this.GetExecutor().ExportCsv(fileName, _cancellationTokenSource.Token);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

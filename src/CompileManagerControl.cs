@@ -57,7 +57,7 @@ class CompileManagerControl : UserControl
         _presenter = new CompileManagerPresenter(this);
         _commands.RegisterCommandHandlers("Refresh", "CompileManager", Refresh_Invoke, Refresh_Update);
         FillConnections();
-        ShowDefaultObjectDisplaySetting();
+        ShowObjectCounts();
         Application.Idle += OnIdle;
     }
 
@@ -88,7 +88,7 @@ class CompileManagerControl : UserControl
         _presenter.Refresh();
     }
 
-    public CompileManagerPresenter GetResultsPanel()
+    public CompileManagerPresenter GetPresenter()
     {
         return _presenter;
     }
@@ -121,7 +121,7 @@ class CompileManagerControl : UserControl
     }
 
     /// <summary>Selects and shows the row of the index-th object that needs an action.</summary>
-    public void CollectionActionRequired_FocusedRowChanged(int index)
+    public void FocusActionRequiredRow(int index)
     {
         DataGridViewRow row = FindRow(index);
         ActionRequiredGrid.ClearSelection();
@@ -135,14 +135,14 @@ class CompileManagerControl : UserControl
         FindRow(index).DefaultCellStyle.BackColor = Color.PaleGreen;
     }
 
-    public void ShowDefaultObjectDisplaySetting()
+    public void ShowObjectCounts()
     {
         _actionRequiredLabel.Text = string.Format("Action required: {0}", _presenter.ActionRequiredCount());
         _noActionRequiredLabel.Text = string.Format("No action required: {0}", _presenter.NoActionRequiredCount());
         UpdateButtons();
     }
 
-    public void ShowRunningTest()
+    public void ShowCompileResult()
     {
         UpdateButtons();
     }

@@ -60,7 +60,7 @@ INSERT INTO DBA_ERRORS VALUES ('SCOTT', 'P2', 'PROCEDURE', 3, 5, 'PLS-00201: ide
 
     public static CompileManagerPresenter Presenter(CompileManagerDocument document)
     {
-        return View(document).GetResultsPanel();
+        return View(document).GetPresenter();
     }
 
     public static DataTable ActionRequired(CompileManagerDocument document)
@@ -87,7 +87,7 @@ INSERT INTO DBA_ERRORS VALUES ('SCOTT', 'P2', 'PROCEDURE', 3, 5, 'PLS-00201: ide
     public static CompileRunner Runner(CompileManagerDocument document)
     {
         CompileManagerPresenter presenter = Presenter(document);
-        return new CompileRunner(presenter.GetActiveConnectionControl()) { Observer = presenter, ErrorProvider = document };
+        return new CompileRunner(presenter.GetActiveConnection()) { Observer = presenter, ErrorProvider = document };
     }
 
     public static void Click(CompileManagerDocument document, string button)

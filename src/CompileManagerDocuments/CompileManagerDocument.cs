@@ -185,7 +185,7 @@ namespace CompileManagerDocuments
         {
             // Assumes every error passed in came from this provider, as CompileError; other types
             // make the cast throw.
-            _design.CompileManagerView.GetResultsPanel().FocusItem(((CompileError)error).GetSourceObject());
+            _design.CompileManagerView.GetPresenter().FocusItem(((CompileError)error).GetSourceObject());
         }
 
         public void OnRemoveError(IError error)

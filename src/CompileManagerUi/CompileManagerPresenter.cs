@@ -28,13 +28,13 @@ namespace CompileManagerUi
         private CancellationTokenSource _cancellationTokenSource;
         private readonly DataTable _dtActionRequired = new DataTable("dtActionRequired");
         private readonly DataTable _dtNoActionRequired = new DataTable("dtNoActionRequired");
-        private readonly Dictionary<string, string> _sortableColumns = new Dictionary<string, string>() 
+        private readonly Dictionary<string, string> _columnHeaders = new Dictionary<string, string>() 
             {
                 {"Checked", OracleCompileManagerSR.ColumnChecked},
                 {"Type", OracleCompileManagerSR.ColumnType},
                 {"Name", OracleCompileManagerSR.ColumnName},
                 {"Owner", OracleCompileManagerSR.ColumnOwner},
-                {"IndexType", OracleCompileManagerSR.ColumnCompiled},
+                {"Status", OracleCompileManagerSR.ColumnCompiled},
                 {"Result", OracleCompileManagerSR.ColumnResult}
             };
 
@@ -75,11 +75,11 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int CheckedCount()
         {
-            return GetCheckedObjectCompileObjects().Count;
+            return GetCheckedObjects().Count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public IConnectionInfo GetActiveConnectionControl()
+        public IConnectionInfo GetActiveConnection()
         {
             return GetExecutor().Provider;
         }
@@ -89,9 +89,9 @@ namespace CompileManagerUi
         #region Public methods
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Connect(IConnectionInfo conPrevControl, IErrorProvider context)
+        public void Connect(IConnectionInfo link, IErrorProvider errorProvider)
         {
-            Guard.ArgumentNotNull(conPrevControl, "link");
+            Guard.ArgumentNotNull(link, "link");
 
             CancelOperation();
             // On the first connect there is no runner yet, and ClearErrors would throw from
@@ -102,9 +102,9 @@ namespace CompileManagerUi
                 _objectExecutor.TryDispose();
             }
 
-            _objectExecutor = new CompileRunner(conPrevControl);
+            _objectExecutor = new CompileRunner(link);
             _objectExecutor.Observer = this;
-            _objectExecutor.ErrorProvider = context;
+            _objectExecutor.ErrorProvider = errorProvider;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -116,7 +116,7 @@ namespace CompileManagerUi
             {
                 if (_dtActionRequired.Rows[index]["CompileObjectInstance"] == objInstance)
                 {
-                    _view.CollectionActionRequired_FocusedRowChanged(index);
+                    _view.FocusActionRequiredRow(index);
                     return;
                 }
             }
@@ -144,14 +144,14 @@ namespace CompileManagerUi
             // The file prompt runs on the caller's thread before the task starts. If the dialog is
             // cancelled, OperationCanceledException is thrown to the caller and no task is
             // created.
-            string fileName = PropmtCsvFileName();
+            string fileName = PromptCsvFileName();
             ProcessTask(() => ExportToCsvAction(fileName), null);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CompileChecked()
         {
-            IList<DbObjectInfo> itemsToFix = this.GetCheckedObjectCompileObjects();
+            IList<DbObjectInfo> itemsToFix = this.GetCheckedObjects();
 
             ClearErrors();
 
@@ -172,7 +172,7 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ScriptSelected()
         {
-            IList<DbObjectInfo> itemsToScript = this.GetCheckedObjectCompileObjects();
+            IList<DbObjectInfo> itemsToScript = this.GetCheckedObjects();
             string script = String.Empty;
 
             // The script is produced on the worker thread and captured in a local variable. The
@@ -186,7 +186,7 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CopyScriptToClipboard()
         {
-            IList<DbObjectInfo> itemsToScript = this.GetCheckedObjectCompileObjects();
+            IList<DbObjectInfo> itemsToScript = this.GetCheckedObjects();
             string script = String.Empty;
 
             // Uses the same capture pattern as ScriptSelected. The clipboard is set on the UI
@@ -370,7 +370,7 @@ namespace CompileManagerUi
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Action_RefreshError(Task t)
+        private void Action_TaskError(Task t)
         {
             t.Exception.Handle(ex =>
             {
@@ -385,11 +385,11 @@ namespace CompileManagerUi
             if (_view == null || _view.IsDisposed)
                 return;
 
-            _view.ShowDefaultObjectDisplaySetting();
+            _view.ShowObjectCounts();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Action_RefreshFinish(Task t)
+        private void Action_TaskFinish(Task t)
         {
             // A finish that runs after the next task has started leaves that task's token source.
             if (_cancellationTokenSource != null && t == _task)
@@ -439,7 +439,7 @@ namespace CompileManagerUi
                 dr["Type"] = item.Type;
                 dr["Name"] = item.Name;
                 dr["Owner"] = item.Schema;
-                dr["IndexType"] = item.Status;
+                dr["Status"] = item.Status;
                 if (dataTable.Columns.Contains("Result"))
                     dr["Result"] = OperationStatus.NotStarted;
                 if (dataTable.Columns.Contains("CompileObjectInstance"))
@@ -455,7 +455,7 @@ namespace CompileManagerUi
             _dtActionRequired.Columns.Add(new DataColumn("Type", typeof(string)));
             _dtActionRequired.Columns.Add(new DataColumn("Name", typeof(string)));
             _dtActionRequired.Columns.Add(new DataColumn("Owner", typeof(string)));
-            _dtActionRequired.Columns.Add(new DataColumn("IndexType", typeof(string)));
+            _dtActionRequired.Columns.Add(new DataColumn("Status", typeof(string)));
             _dtActionRequired.Columns.Add(new DataColumn("Result", typeof(OperationStatus)));
             _dtActionRequired.Columns.Add(new DataColumn("Exception", typeof(Exception)));
             _dtActionRequired.Columns.Add(new DataColumn("CompileObjectInstance", typeof(DbObjectInfo)));
@@ -463,19 +463,19 @@ namespace CompileManagerUi
             _dtNoActionRequired.Columns.Add(new DataColumn("Type", typeof(string)));
             _dtNoActionRequired.Columns.Add(new DataColumn("Name", typeof(string)));
             _dtNoActionRequired.Columns.Add(new DataColumn("Owner", typeof(string)));
-            _dtNoActionRequired.Columns.Add(new DataColumn("IndexType", typeof(string)));
+            _dtNoActionRequired.Columns.Add(new DataColumn("Status", typeof(string)));
             _dtNoActionRequired.Columns.Add(new DataColumn("CompileObjectInstance", typeof(DbObjectInfo)));
 
             this._view.InitDataSource(_dtActionRequired, _dtNoActionRequired);
-            this._view.InitColumnMetadata(this._sortableColumns);
+            this._view.InitColumnMetadata(this._columnHeaders);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void Action_RefreshConnection()
+        private void Action_CompileFinish()
         {
             if (_view == null || _view.IsDisposed)
                 return;
-            _view.ShowRunningTest();
+            _view.ShowCompileResult();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -488,7 +488,7 @@ namespace CompileManagerUi
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string PropmtCsvFileName()
+        private string PromptCsvFileName()
         {
             string initialDirectory = RegUtils.GetDocumentDirectoryFromRegistry();
             string fileNamePart = string.Format(CultureInfo.InvariantCulture,
@@ -538,7 +538,7 @@ namespace CompileManagerUi
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private IList<DbObjectInfo> GetCheckedObjectCompileObjects()
+        private IList<DbObjectInfo> GetCheckedObjects()
         {
             List<DbObjectInfo> idList = new List<DbObjectInfo>();
             foreach (DataRow dr in _dtActionRequired.Rows)
@@ -575,7 +575,7 @@ namespace CompileManagerUi
             // also takes the token, so if a cancel arrives after the task faulted, the error is
             // not reported.
             _task.ContinueWith(
-                Action_RefreshError,
+                Action_TaskError,
                 _cancellationTokenSource.Token,
                 TaskContinuationOptions.OnlyOnFaulted,
                 TaskScheduler.FromCurrentSynchronizationContext());
@@ -590,7 +590,7 @@ namespace CompileManagerUi
                     TaskScheduler.FromCurrentSynchronizationContext());
 
             _task.ContinueWith(
-                Action_RefreshFinish,
+                Action_TaskFinish,
                 TaskScheduler.FromCurrentSynchronizationContext());
 
             _task.Start();
@@ -626,7 +626,7 @@ namespace CompileManagerUi
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FixCheckedFinish(Task t)
         {
-            Action_RefreshConnection();
+            Action_CompileFinish();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -19,7 +19,7 @@ namespace CompileManagerDocuments
     {
         private string _moniker;
         private CompileManagerViewControl _design;
-        private ConnectionTracker _viewModel;
+        private ConnectionTracker _connectionTracker;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public CompileManagerDocument(string caption)
@@ -42,8 +42,8 @@ namespace CompileManagerDocuments
             this.RegisterView(designView);
             this.initialView = designView.Name;
 
-            _viewModel = new ConnectionTracker(this);
-            _viewModel.CategoryChanged += OnCategoryChanged;
+            _connectionTracker = new ConnectionTracker(this);
+            _connectionTracker.CategoryChanged += OnCategoryChanged;
         }
 
         public override string Moniker
@@ -62,9 +62,9 @@ namespace CompileManagerDocuments
             ServiceManager.ErrorList.RemoveErrors(this);
         }
 
-        public static string BuildObjectName(string title)
+        public static string BuildDocumentName(string connectionName)
         {
-            return GetDocumentTitle("Invalid Object Manager", title);
+            return GetDocumentTitle("Invalid Object Manager", connectionName);
         }
 
         private static string GetDocumentTitle(string baseTitle, string connectionName)
@@ -84,7 +84,7 @@ namespace CompileManagerDocuments
         {
             // The tracker is disposed before the base on every call, including when disposing is
             // false.
-            _viewModel.Dispose();
+            _connectionTracker.Dispose();
             base.Dispose(disposing);
         }
 
@@ -126,12 +126,12 @@ namespace CompileManagerDocuments
             }
             if (dataConnection == null)
             {
-                _viewModel.SetDefaultCategory();
+                _connectionTracker.SetDefaultCategory();
                 this.CategoryId = Guid.Empty;
             }
             else
             {
-                _viewModel.UpdateCategory(dataConnection);
+                _connectionTracker.UpdateCategory(dataConnection);
                 this.CategoryId = dataConnection.CategoryId;
             }
             if (this.Window != null)

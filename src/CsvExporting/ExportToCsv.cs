@@ -56,8 +56,7 @@ namespace CsvExporting
             for (int i = 0; i < properties.Length; i++)
             {
                 object[] resourcesAttribs = properties[i].GetCustomAttributes(true);
-                object res = resourcesAttribs.FirstOrDefault(x => x is Devart.Shell.StringResourceAttribute);
-                Devart.Shell.StringResourceAttribute strAttribute = res as Devart.Shell.StringResourceAttribute;
+                Devart.Shell.StringResourceAttribute strAttribute = resourcesAttribs.FirstOrDefault(x => x is Devart.Shell.StringResourceAttribute) as Devart.Shell.StringResourceAttribute;
                 if (strAttribute != null)
                 {
                     DataColumnMapping column = new DataColumnMapping();

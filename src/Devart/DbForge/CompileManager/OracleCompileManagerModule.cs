@@ -60,7 +60,6 @@ namespace Devart.DbForge.CompileManager
         public void SetupUI()
         {
             ICommandService commands = ServiceManager.Commands;
-            var commandBars = ServiceManager.CommandBars;
             commands.RegisterCommandGroup("CompileManager", typeof(OracleCompileManagerModule).GUID);
 
             commands.AddCommand("ShowCompileManager", "CompileManager",
@@ -136,11 +135,11 @@ namespace Devart.DbForge.CompileManager
 
             // With no connection in context the name is built from null, so there is one shared
             // document that gets no link.
-            string factoryName = CompileManagerDocument.BuildObjectName(link != null ? link.ConnectionSupport.DataConnection.Name : null);
-            var document = ServiceManager.Documents.FindDocument(factoryName) as CompileManagerDocument;
+            string documentName = CompileManagerDocument.BuildDocumentName(link != null ? link.ConnectionSupport.DataConnection.Name : null);
+            var document = ServiceManager.Documents.FindDocument(documentName) as CompileManagerDocument;
             if (document == null)
             {
-                document = new CompileManagerDocument(factoryName);
+                document = new CompileManagerDocument(documentName);
                 document.ImageId = 1356;
                 if (link != null)
                     document.ApplyLink(link);

@@ -1,9 +1,6 @@
 namespace OperationStates
 {
     using System;
-    using System.CodeDom.Compiler;
-    using ConnectionMetadata;
-    using ChangeHandling;
 
     /// <summary>
     /// Each operation is in exactly one of these three states; Completed and Failed are separate
@@ -63,8 +60,6 @@ namespace OperationStates
 
 namespace ConnectionMetadata
 {
-    using System;
-    using System.CodeDom.Compiler;
     using System.Collections.Generic;
     using Devart.DbForge;
 
@@ -81,8 +76,6 @@ namespace ConnectionMetadata
 
 namespace ChangeHandling
 {
-    using System;
-    using System.CodeDom.Compiler;
     using OperationStates;
 
     internal interface IChangeApplier

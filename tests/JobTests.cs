@@ -20,7 +20,7 @@ using Xunit;
 public class JobTests
 {
     [Fact]
-    public void Job01_DatabaseMenuCommandOpensOneDocumentPerConnection()
+    public void DatabaseMenuCommandOpensOneDocumentPerConnection()
     {
         using (Host host = new Host())
         {
@@ -33,7 +33,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_SchemaNodeFolderNodeAndNothingSelected()
+    public void SchemaNodeFolderNodeAndNothingSelected()
     {
         using (Host host = new Host())
         {
@@ -48,7 +48,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_ConnectionChosenInTheManagerRenamesTheDocument()
+    public void ConnectionChosenInTheManagerRenamesTheDocument()
     {
         using (Host host = new Host())
         {
@@ -66,7 +66,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_RefreshThroughTheHostCommandAndTheToolbar()
+    public void RefreshThroughTheHostCommandAndTheToolbar()
     {
         using (Host host = new Host())
         {
@@ -85,7 +85,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_CheckAllUncheckAllAndSingleChecks()
+    public void CheckAllUncheckAllAndSingleChecks()
     {
         using (Host host = new Host())
         {
@@ -103,7 +103,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_CompileCheckedObjects()
+    public void CompileCheckedObjects()
     {
         using (Host host = new Host())
         {
@@ -124,7 +124,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_ScriptCheckedObjectsIntoNewSqlDocument()
+    public void ScriptCheckedObjectsIntoNewSqlDocument()
     {
         using (Host host = new Host())
         {
@@ -141,7 +141,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_CopyScriptToClipboard()
+    public void CopyScriptToClipboard()
     {
         using (Host host = new Host())
         {
@@ -153,7 +153,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_ExportActionRequiredObjectsToCsv()
+    public void ExportActionRequiredObjectsToCsv()
     {
         using (Host host = new Host())
         {
@@ -169,7 +169,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_CancelTheRunningRefresh()
+    public void CancelTheRunningRefresh()
     {
         using (Host host = new Host())
         {
@@ -195,7 +195,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_NavigateFromCompileErrorToItsRow()
+    public void NavigateFromCompileErrorToItsRow()
     {
         using (Host host = new Host())
         {
@@ -207,7 +207,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_ClosingTheDocumentRemovesItsErrors()
+    public void ClosingTheDocumentRemovesItsErrors()
     {
         using (Host host = new Host())
         {
@@ -220,7 +220,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_LicenceCheckRefusesCompileScriptAndCopy()
+    public void LicenceCheckRefusesCompileScriptAndCopy()
     {
         using (Host host = new Host())
         {

@@ -149,7 +149,7 @@ namespace CompileManagerDocuments
             }
         }
 
-        public void RegisterCommandHandlers(string serviceName, string commandName, CommandHandler updateHandler, CommandHandler invokeHandler)
+        public void RegisterCommandHandlers(string commandName, string commandGroup, CommandHandler invoke, CommandHandler update)
         {
             throw new NotSupportedException();
         }

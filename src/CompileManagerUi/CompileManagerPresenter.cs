@@ -365,7 +365,7 @@ namespace CompileManagerUi
         #region Private methods
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void Action_Refresh()
+        private static void Action_None()
         {
         }
 
@@ -557,7 +557,7 @@ namespace CompileManagerUi
 
             this._cancellationTokenSource = new CancellationTokenSource();
             // If no work is given, an empty action is used, so the continuations still run.
-            _task = new Task(proc ?? Action_Refresh);
+            _task = new Task(proc ?? Action_None);
 
             // The success continuation runs only when the task finishes without fault or
             // cancellation, and it is scheduled on the calling thread's synchronization context.
